@@ -1,6 +1,5 @@
 using KGnHttseBD;
 using System;
-using System.Linq;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
 using Xunit;
