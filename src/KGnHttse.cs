@@ -36,8 +36,9 @@ namespace KGnHttseBD
         string g_valueB;
 
         /// <summary>
-        /// On a communication failure or timeout, reconnects, logs in again and retries once. A
-        /// second failure escapes without being converted to a COMException.
+        /// On a communication failure, reconnects, logs in again and retries once. A second failure
+        /// escapes without being converted to a COMException. On a timeout the server may already
+        /// have applied the updates, so it reconnects and logs in again but does not send them again.
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
@@ -58,11 +59,10 @@ namespace KGnHttseBD
                 var result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 return result == null ? DBNull.Value : result;
             }
-            catch (TimeoutException)
+            catch (TimeoutException ex)
             {
                 InicializaServer();
-                var result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return result == null ? DBNull.Value : result;
+                throw new COMException(ex.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
@@ -295,18 +295,17 @@ namespace KGnHttseBD
             }
             catch (CommunicationException ex)
             {
-                // A communication failure or timeout is returned as result 0 with the error text
-                // rather than thrown. InicializaServer only treats result 1 as a failure, so its
-                // login does not stop there.
+                // A communication failure or timeout is returned as result 1 with the error text
+                // rather than thrown, so InicializaServer stops there.
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (TimeoutException ex)
             {
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (Exception ex)
             {
@@ -524,17 +523,11 @@ namespace KGnHttseBD
 
                 return ret2;
             }
-            catch (TimeoutException)
+            catch (TimeoutException ex)
             {
+                // The statement may already have run on the server, so it is not sent again.
                 InicializaServer();
-                object[] pData;
-                pData = (object[])pDataIN;
-
-                object[] pDataOUT2;
-                int ret = com.EjecutarSQL(pData, out pDataOUT2, out pStError);
-                pDataOUT = pDataOUT2;
-
-                return ret;
+                throw new COMException(ex.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {
@@ -569,12 +562,17 @@ namespace KGnHttseBD
         }
 
         /// <summary>
-        /// Opens a new channel without closing the old one, so the old channel is simply dropped.
+        /// Aborts the old channel if it has faulted, as it has after a lost connection or a timeout,
+        /// before opening a new one. An old channel that is still open is simply dropped.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            if (com != null && ((IClientChannel)com).State == CommunicationState.Faulted)
+            {
+                ((IClientChannel)com).Abort();
+            }
             com = new ServiceWrapper<IKGnHttseWCF>(valueA, valueB).Channel;
         }
 

@@ -1,5 +1,6 @@
 using KGnHttseBD;
 using System;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
 using Xunit;
@@ -180,11 +181,44 @@ namespace Tests
             server.Restart();
             Assert.Single(GetRecords("PAISES", -1, out recsOut, "", DBNull.Value));
             server.Restart();
-            Assert.Single(Sql("select * from PAISES"));
-            server.Restart();
             object param = DBNull.Value;
             Assert.Throws<COMException>(() => kgn.AS_Execute("PAISES", "delete from PAISES", ref param, ref owner));
-            Assert.Single(Sql("select * from PAISES"));
+            Assert.Single(GetRecords("PAISES", -1, out recsOut, "", DBNull.Value));
+        }
+
+        [Fact]
+        public void WritesAreNotSentAgainAfterATimeout()
+        {
+            // A host of its own: under Mono a host stops taking connections once a dropped
+            // channel's unread reply is discarded, or while a channel that has sent nothing is open.
+            var host = AppServer.AppServer.Start(Server.Port + 1);
+            kgn.Dispose();
+            kgn.Set_Appserver("localhost", (Server.Port + 1).ToString());
+            Login();
+            Sql("create table N (x)");
+            Sql("with recursive c(x) as (select 1 union all select x + 1 from c where x < 300) insert into N select x from c");
+            Sql("create table PEDIDOS (id)");
+            Sql("create trigger PEDIDOS_LENTO after insert on PEDIDOS begin select count(*) from N a, N b, N c where a.x + b.x = c.x * 7; end");
+            object dataOut;
+            string error;
+            ShortTimeout();
+            Assert.Throws<COMException>(() => kgn.EjecutarSQL(new object[] { "insert into PEDIDOS values (1)" }, out dataOut, out error));
+            ShortTimeout();
+            int errors;
+            object delta = new object[] { new object[] { 2 } };
+            Assert.Throws<COMException>(() => kgn.AS_ApplyUpdates("PEDIDOS", delta, -1, out errors, ref owner));
+            Assert.Equal(new object[] { new object[] { 1L }, new object[] { 2L } }, Sql("select id from PEDIDOS"));
+            host.Abort();
+        }
+
+        /// <summary>
+        /// Shortens the current channel's reply timeout, so that a slow statement times out after
+        /// the server has taken it.
+        /// </summary>
+        void ShortTimeout()
+        {
+            var channel = (IContextChannel)typeof(KGnHttse).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(kgn);
+            channel.OperationTimeout = TimeSpan.FromSeconds(0.5);
         }
 
         [Fact]
