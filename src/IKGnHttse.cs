@@ -10,7 +10,7 @@ namespace KGnHttseBD
     [Guid("0198EBC7-E6FD-4EC1-B8C0-AEC06B990012"), ComVisible(true)]
     public interface IKGnHttse
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();

@@ -32,8 +32,8 @@ namespace KGnHttseBD
         /// Endpoint settings kept so that InicializaServer can rebuild the channel with the same
         /// values.
         /// </summary>
-        string g_valueA;
-        string g_valueB;
+        string g_host;
+        string g_port;
 
         /// <summary>
         /// On a communication failure, reconnects, logs in again and retries once. A second failure
@@ -552,7 +552,7 @@ namespace KGnHttseBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             // g_data_in is null if no login ever happened, and the cast inside ProgramLogin
             // handles that.
             if (this.ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
@@ -565,15 +565,15 @@ namespace KGnHttseBD
         /// Aborts the old channel if it has faulted, as it has after a lost connection or a timeout,
         /// before opening a new one. An old channel that is still open is simply dropped.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
             if (com != null && ((IClientChannel)com).State == CommunicationState.Faulted)
             {
                 ((IClientChannel)com).Abort();
             }
-            com = new ServiceWrapper<IKGnHttseWCF>(valueA, valueB).Channel;
+            com = new ServiceWrapper<IKGnHttseWCF>(host, port).Channel;
         }
 
         void OnChannelFaulted(object sender, EventArgs e)
