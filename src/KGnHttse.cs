@@ -407,10 +407,8 @@ namespace KGnHttseBD
 
             try
             {
-                object[] aProgramas;
-                aProgramas = (object[])pArrPrograma;
                 object[] aData;
-                com.BuscarPathProgramaArreglo(aProgramas, pStParams, pStTipUsua, pStCodUsua, out aData);
+                com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out aData);
                 pDataOUT = aData;
             }
             catch (FaultException ex)
@@ -436,11 +434,7 @@ namespace KGnHttseBD
 
             try
             {
-                object[] aData;
-                aData = (object[])pDataIN;
-                int ret = com.GenerarRMT(aData);
-
-                return ret;
+                return com.GenerarRMT((object[])pDataIN);
             }
             catch (FaultException ex)
             {
@@ -465,9 +459,7 @@ namespace KGnHttseBD
 
             try
             {
-                object[] aData;
-                aData = (object[])pDataIN;
-                com.AsignaEmpresa(aData);
+                com.AsignaEmpresa((object[])pDataIN);
             }
             catch (FaultException ex)
             {
@@ -486,20 +478,13 @@ namespace KGnHttseBD
                 throw new COMException(ex.GetType().FullName + "  " + ex.Message);
             }
         }
-        /// <summary>
-        /// The retry casts pDataIN again because the first cast's local is out of scope inside the
-        /// catch block.
-        /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
 
             try
             {
-                object[] pData;
-                pData = (object[])pDataIN;
-
                 object[] pDataOUT2;
-                int ret = com.EjecutarSQL(pData, out pDataOUT2, out pStError);
+                int ret = com.EjecutarSQL((object[])pDataIN, out pDataOUT2, out pStError);
                 pDataOUT = pDataOUT2;
 
                 return ret;
@@ -513,11 +498,8 @@ namespace KGnHttseBD
                 // A failed re-login in InicializaServer throws a COMException here, before any
                 // retry takes place.
                 InicializaServer();
-                object[] pData;
-                pData = (object[])pDataIN;
-
                 object[] pDataOUT2;
-                int ret2 = com.EjecutarSQL(pData, out pDataOUT2, out pStError);
+                int ret2 = com.EjecutarSQL((object[])pDataIN, out pDataOUT2, out pStError);
                 pDataOUT = pDataOUT2;
 
                 return ret2;
